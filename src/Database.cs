@@ -372,6 +372,14 @@ namespace EdTrainer
         /// </summary>
         public int ExecuteInsertQuery(string n_txtQuery)
         {
+            return ExecuteInsertQuery(n_txtQuery, new SQLiteParameter[0]);
+        }
+
+        /// <summary>
+        /// То же, значения передаются параметрами.
+        /// </summary>
+        public int ExecuteInsertQuery(string n_txtQuery, SQLiteParameter[] nParams)
+        {
             SetConnection();
             i_sql_con.Open();
             int retValue = 0;
@@ -383,6 +391,7 @@ namespace EdTrainer
                     // last_insert_rowid() is per connection, so it must run on the same open
                     // connection and inside the same transaction as the insert.
                     i_sql_cmd.CommandText = n_txtQuery + "SELECT last_insert_rowid();";
+                    i_sql_cmd.Parameters.AddRange(nParams);
 
                     using (var reader = i_sql_cmd.ExecuteReader())
                     {
@@ -614,7 +623,7 @@ namespace EdTrainer
         /// Strings of 5 characters or fewer are skipped, which covers the empty batch from
         /// CheckWaiteMessage. All statements in niSQL commit together.
         /// </summary>
-        private void ExecuteUpdateQuery(string niSQL, SQLiteParameter[] nParams)
+        public void ExecuteUpdateQuery(string niSQL, SQLiteParameter[] nParams)
         {
             if (niSQL.Length > 5)
             {

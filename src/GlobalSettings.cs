@@ -72,7 +72,7 @@ namespace EdTrainer
                 ScriptsDT.Add("SC_CONTROLCLASS", new ed2ScriptElement(false, "Уведомление о проведении доп. проверки по классификации товара (CMN.11066)", "SC_CONTROLCLASS", "CMN.11066", ""));
                 ScriptsDT.Add("SC_CONTROLCOUNTRY", new ed2ScriptElement(false, "Уведомление о проведении доп. проверки по стране происхождения (CMN.11067)", "SC_CONTROLCOUNTRY", "CMN.11067", ""));
                 ScriptsDT.Add("SC_REQDATADECL", new ed2ScriptElement(false, "Запрос документов и(или) сведений для подтверждения (CMN.11252)", "SC_REQDATADECL", "CMN.11252", ""));
-                ScriptsDT.Add("SC_SCANCANCEL", new ed2ScriptElement(false, "Отказ в запросе на сканирования (CMN.11308)", "SC_SCANCANCEL", "CMN.11252", ""));
+                ScriptsDT.Add("SC_SCANCANCEL", new ed2ScriptElement(false, "Отказ в запросе на сканирования (CMN.11308)", "SC_SCANCANCEL", "CMN.11308", ""));
                 ScriptsDT.Add("SC_UTILCANCEL", new ed2ScriptElement(false, "Отказ в приеме расчета утилизационного сбора (CMN.11414)", "SC_UTILCANCEL", "CMN.11414", ""));
                 ScriptsDT.Add("SC_UTILSEND", new ed2ScriptElement(false, "Отправка декларанту расчета утилизационного сбора после регистрации (CMN.11415)", "SC_UTILSEND", "CMN.11415", ""));
                 ScriptsDT.Add("SC_UTILNOTAPPLY", new ed2ScriptElement(false, "Отправка декларанту оформление утилизационного сбора невозможно (CMN.11161)", "SC_UTILNOTAPPLY", "CMN.11161", ""));
@@ -92,7 +92,7 @@ namespace EdTrainer
 
                 // ПИ
                 ScriptsPI.Add("SC_PICONTROL", new ed2ScriptElement(true, "Проверять ПИ на ошибки (CMN.12003)", "SC_PICONTROL", "CMN.12003", ""));
-                ScriptsPI.Add("SC_PIUSETP", new ed2ScriptElement(false, "Получать уведомление об использовании ПИ (CMN.12091)", "SC_PIUSETP", "CMN.120913", ""));
+                ScriptsPI.Add("SC_PIUSETP", new ed2ScriptElement(false, "Получать уведомление об использовании ПИ (CMN.12091)", "SC_PIUSETP", "CMN.12091", ""));
                 #endregion заполнение элементами
 
             }
@@ -195,16 +195,16 @@ namespace EdTrainer
                             }
                           
 							// парамерты соединения
-                            srvName = xDoc.get("SRVNAME");
+                            srvName = xDoc.getv("SRVNAME");
                             // These four and the activation value are read through the
                             // document-level get call rather than the per-element null checks used
                             // above.
-                            srvPort = xDoc.get("SRVPORT");
-                            certName = xDoc.get("CERTNAME");
-                            certPassw = xDoc.get("CERTPASS");
+                            srvPort = xDoc.getv("SRVPORT");
+                            certName = xDoc.getv("CERTNAME");
+                            certPassw = xDoc.getv("CERTPASS");
 
                             // активация компьютера
-                            computerActivation = xDoc.get("COMPUTERACTIVATION");
+                            computerActivation = xDoc.getv("COMPUTERACTIVATION");
                             
 							// загрузка пользователей
                             m_alUsers.Clear();

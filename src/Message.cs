@@ -257,6 +257,9 @@ namespace EdTrainer
                         i_sArchivRTUID = tmpXmlDoc.SelectSingleNode("//*[local-name()='ArchID']").InnerText;
                         i_sDeclarantID = tmpXmlDoc.SelectSingleNode("//*[local-name()='ArchDeclID']").InnerText;
                         i_sRTU_DOC_TYPE = tmpXmlDoc.SelectSingleNode("//*[local-name()='DocCode']").InnerText;
+                        // name and number are reset, so a document without them keeps none of the previous one's
+                        i_sRTU_DOC_Name = "";
+                        i_sRTU_DOC_Number = "";
                         XmlNode DocBaseInfo = tmpXmlDoc.SelectSingleNode("//*[local-name()='DocBaseInfo']");
                         if (DocBaseInfo != null)
                         {
@@ -858,7 +861,7 @@ namespace EdTrainer
                     break;
                 case "CMN.11033-":
                 case "CMN.11033+":
-                    if (MessageType == "CMN.    -")
+                    if (MessageType == "CMN.11033-")
                     {
                         tmpXmlDoc.SelectSingleNode("//*[local-name()='ResolutionDescription']").InnerText = "ОТКАЗАНО В ВЫПУСКЕ ПО ПРИЧИНЕ " + i_sWaitDescription.ToUpper();
                     }
@@ -1678,6 +1681,15 @@ namespace EdTrainer
                     {
                         i_sWaitDescription += "-" + nItem.m_sDT_REG_DESCRIPTION + ";\r\n";
                     }
+                }
+            }
+            // With checkInArch the archive check adds one more failure line, as in
+            // TDCheckRegistrationByTKTS.
+            if (m_sGSettings.checkInArch)
+            {
+                if (!CheckAllInArch())
+                {
+                    i_sWaitDescription += "- Документы 44й графы не размещены в электронном архиве документов; \r\n";
                 }
             }
             // Passing means no rule fired. Any appended description, including from an empty rule

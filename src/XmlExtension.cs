@@ -6,6 +6,11 @@ namespace EdTrainer
 
     internal static class XmlExtension
     {
+        public static string FormatWith(this string format, params object[] args)
+        {
+            return string.Format(format, args);
+        }
+
         /// <summary>
         /// Matches by local name anywhere in the document, ignoring namespaces; returns the first
         /// match's text or "" when none exists.

@@ -1,0 +1,10 @@
+namespace EdTrainer
+{
+    /// <summary>
+    /// дополнительные данные для формирования ответного сообщения
+    /// </summary>
+    class MessageData
+    {
+        public string RequestPositionID;
+    }
+}
