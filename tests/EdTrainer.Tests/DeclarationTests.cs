@@ -39,6 +39,32 @@ namespace EdTrainer.Tests
         }
     
         [Fact]
+        public void ScriptsSendTheirMessages()
+        {
+            TestEnv env = new TestEnv();
+            for (int i = 0; i < env.Settings.ScriptsDT.Count; i++)
+            {
+                ((ed2ScriptElement)env.Settings.ScriptsDT[i]).isActive = true;
+            }
+            env.Script("SC_PROTOKOL", false);
+            env.Script("SC_NOTREG", false);
+            env.Script("SC_ZAPDOC", false);
+            env.Script("SC_NOTVIP", false);
+            using (frmMain form = env.Start())
+            {
+                env.Drop("CMN.11023", env.OpenProcedure(form), TestEnv.Declaration());
+                form.ProcessMessages();
+                form.ProcessMessages();
+
+                Assert.Equal(new[] { "CMN.00002", "CMN.11001", "CMN.11005", "CMN.11031", "CMN.11033+", "CMN.11066", "CMN.11067", "CMN.11073", "CMN.11095",
+                                     "CMN.11161", "CMN.11208", "CMN.11252", "CMN.11255", "CMN.11266", "CMN.11308", "CMN.11310", "CMN.11314", "CMN.11414",
+                                     "CMN.11415", "ED.11002", "ED.11006", "ED.11011" }, env.OutTypes());
+                Assert.Equal("03011", env.Out("ED.11011").GetElementsByTagName("DocCode", "urn:customs.ru:Information:ExchangeDocuments:PresentedInfoList")[0].InnerText);
+                Assert.Equal("Оформление завершено", TestEnv.Status());
+            }
+        }
+
+        [Fact]
         public void RequestedDocumentsAreRecordedAndAnswered()
         {
             TestEnv env = new TestEnv();
