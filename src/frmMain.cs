@@ -268,6 +268,17 @@ namespace EdTrainer
 
         private void menuPrint_Click(object sender, EventArgs e)
         {
+            using (PrintPreviewDialog previewDialog = new PrintPreviewDialog())
+            using (ProcedureReport report = CreateReport())
+            {
+                previewDialog.Document = report;
+                previewDialog.ShowDialog(this);
+            }
+        }
+
+        internal ProcedureReport CreateReport()
+        {
+            return new ProcedureReport(m_DB);
         }
     }
 }
