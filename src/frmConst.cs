@@ -44,19 +44,7 @@ namespace EdTrainer
             dgvPI_REGUsl = AddTab(tabConst, "ПИ: отказ в регистрации", s_UslColumns);
             Controls.Add(tabConst);
 
-            Button btnOK = new Button();
-            btnOK.Text = "OK";
-            btnOK.SetBounds(710, 525, 90, 28);
-            btnOK.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            btnOK.DialogResult = DialogResult.OK;
-            Controls.Add(btnOK);
-            Button btnCancel = new Button();
-            btnCancel.Text = "Отмена";
-            btnCancel.SetBounds(805, 525, 90, 28);
-            btnCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            btnCancel.DialogResult = DialogResult.Cancel;
-            Controls.Add(btnCancel);
-            CancelButton = btnCancel;
+            DialogButtons.Add(this);
         }
 
         // колонки с заголовком "Условие" - флажки, остальные - текст

@@ -27,20 +27,7 @@ namespace EdTrainer
             dgvPIScripts = AddScriptTab(tabScripts, "ПИ");
             Controls.Add(tabScripts);
 
-            Button btnOK = new Button();
-            btnOK.Text = "OK";
-            btnOK.SetBounds(570, 485, 90, 28);
-            btnOK.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            btnOK.DialogResult = DialogResult.OK;
-            Controls.Add(btnOK);
-            Button btnCancel = new Button();
-            btnCancel.Text = "Отмена";
-            btnCancel.SetBounds(665, 485, 90, 28);
-            btnCancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-            btnCancel.DialogResult = DialogResult.Cancel;
-            Controls.Add(btnCancel);
-            AcceptButton = btnOK;
-            CancelButton = btnCancel;
+            DialogButtons.Add(this);
         }
 
         // колонки: признак активности, текст, имя сценария
