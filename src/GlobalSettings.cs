@@ -197,7 +197,7 @@ namespace EdTrainer
 							// парамерты соединения
                             srvName = xDoc.getv("SRVNAME");
                             // These four and the activation value are read through the
-                            // document-level get call rather than the per-element null checks used
+                            // document-level getv call rather than the per-element null checks used
                             // above.
                             srvPort = xDoc.getv("SRVPORT");
                             certName = xDoc.getv("CERTNAME");

@@ -257,7 +257,7 @@ namespace EdTrainer
                         i_sArchivRTUID = tmpXmlDoc.SelectSingleNode("//*[local-name()='ArchID']").InnerText;
                         i_sDeclarantID = tmpXmlDoc.SelectSingleNode("//*[local-name()='ArchDeclID']").InnerText;
                         i_sRTU_DOC_TYPE = tmpXmlDoc.SelectSingleNode("//*[local-name()='DocCode']").InnerText;
-                        // name and number are reset, so a document without them keeps none of the previous one's
+                        // Name and number are reset, so a document without them keeps none of the previous one's.
                         i_sRTU_DOC_Name = "";
                         i_sRTU_DOC_Number = "";
                         XmlNode DocBaseInfo = tmpXmlDoc.SelectSingleNode("//*[local-name()='DocBaseInfo']");
