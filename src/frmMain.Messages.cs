@@ -101,7 +101,7 @@ namespace EdTrainer
                     return;
                 }
                 XmlDocument xDoc = new XmlDocument();
-                xDoc.Load(n_sFile);
+                xDoc.LoadXml(m.msgBody);
                 string sDocID = XmlExtension.getm(xDoc, "ESADout_CU/DocumentID");
                 if (sDocID == "")
                 {
