@@ -138,7 +138,11 @@ namespace EdTrainer
                         if (File.Exists(Path.Combine(xsdPath, nodeName + ".xsd")))
                         {
 
-                            XmlSchema xsd = XmlSchema.Read(new XmlTextReader(Path.Combine(xsdPath, nodeName + ".xsd")), null);
+                            XmlSchema xsd;
+                            using (XmlTextReader xsdReader = new XmlTextReader(Path.Combine(xsdPath, nodeName + ".xsd")))
+                            {
+                                xsd = XmlSchema.Read(xsdReader, null);
+                            }
                             XmlDocument xml = new XmlDocument();
                             xml.Schemas.Add(xsd);
                             // The child markup is loaded as a separate document, so reported line

@@ -346,7 +346,7 @@ namespace EdTrainer
         }
 
         /// <summary>
-        /// nMSgCnt is changed only when the procedure row exists.
+        /// nMSgCnt is changed only when the procedure row exists and its count is not NULL.
         /// </summary>
         public void GetRequestMSGCnt(int niMsgNumb, ref int nMSgCnt)
         {
@@ -357,7 +357,7 @@ namespace EdTrainer
 
             using (var reader = i_sql_cmd.ExecuteReader())
             {
-                if (reader.Read() && reader[0] != null)
+                if (reader.Read() && reader[0] != DBNull.Value)
                 {
                     nMSgCnt = Convert.ToInt32(reader[0]);
                 }
@@ -702,18 +702,23 @@ namespace EdTrainer
             i_sql_cmd = i_sql_con.CreateCommand();
             i_sql_cmd.CommandText = string.Format(i_SQL_GETADDITIONAL, niMsgNumb);
 
-            using (var reader = i_sql_cmd.ExecuteReader())
+            try
             {
-                if (reader.Read())
+                using (var reader = i_sql_cmd.ExecuteReader())
                 {
-                    UserID = reader["PROC_USERID"].ToString();
-                    UserName = reader["PROC_USERNAME"].ToString();
-                    CustomsCode = reader["PROC_CUSTCODE"].ToString();
-                    userid = int.Parse(reader["PROC_CURUSER"].ToString());
+                    if (reader.Read())
+                    {
+                        UserID = reader["PROC_USERID"].ToString();
+                        UserName = reader["PROC_USERNAME"].ToString();
+                        CustomsCode = reader["PROC_CUSTCODE"].ToString();
+                        userid = int.Parse(reader["PROC_CURUSER"].ToString());
+                    }
                 }
             }
-
-            i_sql_con.Close();
+            finally
+            {
+                i_sql_con.Close();
+            }
         }
 
         /// <summary>
@@ -753,9 +758,10 @@ namespace EdTrainer
             // the ORDER BY on the declarant. WORKTIME is the day difference times 1440, truncated
             // to whole minutes: 0.0625 days gives 90. It is NULL when either time is NULL.
             i_DB = new SQLiteDataAdapter("SELECT (select count(*) from ED_PROCEDURES b  where a.id >= b.id) as ROW, PROC_FILL_PERSON, PROC_TYPE, PROC_STATUS, Cast((JulianDay(PROC_LMSGTIME) - JulianDay(PROC_STARTTIME)) * 24 * 60 As Integer) as WORKTIME FROM ED_PROCEDURES as a ORDER BY PROC_FILL_PERSON", i_sql_con);
-            i_DS.Reset();
-            i_DB.Fill(i_DS);
-            DataTable t = i_DS.Tables[0];
+            // своя выборка: i_DS держит таблицу грида процедур
+            DataSet ds = new DataSet();
+            i_DB.Fill(ds);
+            DataTable t = ds.Tables[0];
             i_sql_con.Close();
 
             return t;

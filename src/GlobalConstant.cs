@@ -705,8 +705,8 @@ namespace EdTrainer
 	        // Currency rows are shown only when the root has a Valute child. After that check
 	        // every child of the root is read, and each must contain NumCode, CharCode, Nominal,
 	        // Name and Value, or InnerText on a null element throws. A currency document that was
-	        // never loaded has no Item(1) and throws at this check.
-	        if (iXMLDocCurrency.ChildNodes.Item(1)["Valute"] != null)
+	        // never loaded has no Item(1) and shows no currency rows.
+	        if (iXMLDocCurrency.ChildNodes.Item(1)?["Valute"] != null)
 	        {
 		        for (int ix = 0; ix < iXMLDocCurrency.ChildNodes.Item(1).ChildNodes.Count; ++ix)
 		        {

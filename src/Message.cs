@@ -356,10 +356,8 @@ namespace EdTrainer
             XmlExtension.set(tmpXmlDoc, "EnvelopeID", NewEvelopeID);
             XmlExtension.set(tmpXmlDoc, "InitialEnvelopeID", EnvelopeID);
             XmlExtension.set(tmpXmlDoc, "ReceiverInformation", "smtp://eps.customs.ru/" + UserName);
-            // The local time is stamped with a fixed "+00:00" offset rather than the machine's
-            // real offset. Some replies below use "+08:00" or zzz instead, so offsets are not
-            // consistent across message types.
-            XmlExtension.set(tmpXmlDoc, "PreparationDateTime", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "+00:00");
+            // The local time is stamped with the machine's offset.
+            XmlExtension.set(tmpXmlDoc, "PreparationDateTime", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz"));
 
             XmlExtension.set(tmpXmlDoc, "ParticipantID", UserId);
             XmlExtension.set(tmpXmlDoc, "ProccessID", ProccessID);
@@ -381,7 +379,7 @@ namespace EdTrainer
                 
                 case "CMN.12091"://Открепление ПИ
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='DocumentID']").InnerText = NewDocumentID;
-                    tmpXmlDoc.SelectSingleNode("//*[local-name()='PI_RegDateTime']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss")+"+08:00";
+                    tmpXmlDoc.SelectSingleNode("//*[local-name()='PI_RegDateTime']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='ReferenceID']").InnerText = DocumentID;
                     // i_sWaitDescription here must hold the PiIDData string saved when the PI was
                     // registered: "RegDateTime;Date;PINumber;RegID". Fields 1..3 are reused, and
@@ -688,7 +686,7 @@ namespace EdTrainer
                     break;
                 case "CMN.15023":
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='DocumentID']").InnerText = NewDocumentID;
-                    tmpXmlDoc.SelectSingleNode("//*[local-name()='DocRecieptTime']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "+00:00";
+                    tmpXmlDoc.SelectSingleNode("//*[local-name()='DocRecieptTime']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='Code']").InnerText = CustomsCode;
                     break;
                 case "CMN.15044":
@@ -825,7 +823,7 @@ namespace EdTrainer
                     break;
                 case "CMN.11268":
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='DocumentID']").InnerText = NewDocumentID;
-                    tmpXmlDoc.SelectSingleNode("//*[local-name()='DocRecieptTime']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "+00:00";
+                    tmpXmlDoc.SelectSingleNode("//*[local-name()='DocRecieptTime']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='Code']").InnerText = CustomsCode;
                     if (SubProccessID.Length > 0)
                     {
@@ -1045,7 +1043,7 @@ namespace EdTrainer
                 case "CMN.11072":
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='DocumentID']").InnerText = NewDocumentID;
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='RefDocumentID']").InnerText = DocumentID;
-                    tmpXmlDoc.SelectSingleNode("//*[local-name()='DocRecieptTime']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "+00:00";
+                    tmpXmlDoc.SelectSingleNode("//*[local-name()='DocRecieptTime']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='Code']").InnerText = CustomsCode;
                     break;
                 case "CMN.11413":
@@ -1082,7 +1080,7 @@ namespace EdTrainer
                 case "ED.11006":
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='DocumentID']").InnerText = NewDocumentID;
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='Code']").InnerText = remoteCustoms;
-                    tmpXmlDoc.SelectSingleNode("//*[local-name()='SendDate']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "+00:00";
+                    tmpXmlDoc.SelectSingleNode("//*[local-name()='SendDate']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
                     break;
                 case "CMN.00003":
                     // This version places ArchDeclID and ArchID under ResultInformation. Other
@@ -1098,7 +1096,7 @@ namespace EdTrainer
                     {
                         tmpXmlDoc.SelectSingleNode("//*[local-name()='DocumentID']").InnerText = NewDocumentID;
                         tmpXmlDoc.SelectSingleNode("//*[local-name()='RefDocumentID']").InnerText = DocumentID;
-                        tmpXmlDoc.SelectSingleNode("//*[local-name()='Response']").SelectSingleNode("//*[local-name()='RefDocumentID']").InnerText = DocumentID;
+                        tmpXmlDoc.SelectSingleNode("//*[local-name()='Response']").SelectSingleNode("*[local-name()='RefDocumentID']").InnerText = DocumentID;
                         tmpXmlDoc.SelectSingleNode("//*[local-name()='ArchDeclID']").InnerText = i_sDeclarantID;
                         tmpXmlDoc.SelectSingleNode("//*[local-name()='ArchID']").InnerText = i_sArchivRTUID;
                     }
@@ -1106,7 +1104,7 @@ namespace EdTrainer
                 case "CMN.00003F":
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='DocumentID']").InnerText = NewDocumentID;
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='RefDocumentID']").InnerText = DocumentID;
-                    tmpXmlDoc.SelectSingleNode("//*[local-name()='Response']").SelectSingleNode("//*[local-name()='RefDocumentID']").InnerText = DocumentID;
+                    tmpXmlDoc.SelectSingleNode("//*[local-name()='Response']").SelectSingleNode("*[local-name()='RefDocumentID']").InnerText = DocumentID;
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='ArchDeclID']").InnerText = i_sDeclarantID;
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='ArchID']").InnerText = i_sArchivRTUID;
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='ArchDocID']").InnerText = i_sRTU_FileID;
@@ -1202,7 +1200,7 @@ namespace EdTrainer
                 case "CMN.11356": //CMN.11356
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='DocumentID']").InnerText = NewDocumentID;
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='RefDocumentID']").InnerText = DocumentID;
-                    tmpXmlDoc.SelectSingleNode("//*[local-name()='ScanDate']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "+00:00";
+                    tmpXmlDoc.SelectSingleNode("//*[local-name()='ScanDate']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
                     break;
                 case "CMN.11357":
                     XmlExtension.set(tmpXmlDoc, "DocumentID", NewDocumentID);
@@ -1215,7 +1213,7 @@ namespace EdTrainer
                 case "CMN.11314":
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='DocumentID']").InnerText = NewDocumentID;
                     tmpXmlDoc.SelectSingleNode("//*[local-name()='CloseProcedureID']").InnerText = ProccessID;
-                    tmpXmlDoc.SelectSingleNode("//*[local-name()='CloseDateTime']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "+00:00";
+                    tmpXmlDoc.SelectSingleNode("//*[local-name()='CloseDateTime']").InnerText = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz");
                     if (SubProccessID != null && SubProccessID.Length > 0)
                     {
                         XmlNode _tmpNode = tmpXmlDoc.CreateElement("MainProccessID", "urn:customs.ru:Envelope:EDHeader:2.0");
@@ -1605,10 +1603,10 @@ namespace EdTrainer
                 if (customsCost.Length > 0)
                 {
                     // Each goods value is raised by 15% and rounded to 2 places, e.g. 1000 gives
-                    // 1150. Parsing and ToString use the current culture, so decimal separators
-                    // follow the machine settings. An empty value becomes 15000.
-                    customsCost_dbl = Math.Round(double.Parse(customsCost) + double.Parse(customsCost) * 0.15, 2);
-                    tmpstr += "<rktsg:CustCostGoods>" + customsCost_dbl.ToString() + "</rktsg:CustCostGoods>";
+                    // 1150. Parsing and ToString use the invariant culture, as XML decimals do.
+                    // An empty value becomes 15000.
+                    customsCost_dbl = Math.Round(double.Parse(customsCost, CultureInfo.InvariantCulture) + double.Parse(customsCost, CultureInfo.InvariantCulture) * 0.15, 2);
+                    tmpstr += "<rktsg:CustCostGoods>" + customsCost_dbl.ToString(CultureInfo.InvariantCulture) + "</rktsg:CustCostGoods>";
                 }
                 else
                 {
@@ -1936,10 +1934,10 @@ namespace EdTrainer
             if (kindCurr != "RUB")
             {
                 float rateCurr = AsFloat(tmpXmlDoc.SelectSingleNode("//*[local-name()='ContractCurrencyRate']").InnerText);
-                // The table value is parsed with the current culture, while the declaration's rate
-                // is parsed invariantly after replacing ',' with '.'. Floats are compared exactly.
+                // The table value and the declaration's rate are both parsed invariantly after
+                // replacing ',' with '.'. Floats are compared exactly.
                 // A currency missing from the table throws NullReferenceException.
-                if (float.Parse(iSrtList[kindCurr].ToString()) != rateCurr)
+                if (AsFloat(iSrtList[kindCurr].ToString()) != rateCurr)
                 {
                     errorList.Add(new clsErorInfo(
                         DateTime.Now.ToString("yyyy-MM-dd"),

@@ -49,8 +49,10 @@ namespace EdTrainer.Tests
                 DataTable files = TestEnv.Query("SELECT AR_ARCHID, AR_DOCNAME, AR_DOCTYPE, AR_DOCNUMBER, AR_DOCID FROM ED_ARCHFILE ORDER BY ID");
                 Assert.Equal(new object[] { 1L, "Счет-фактура", "04021", "И-7" }, files.Rows[0].ItemArray.Take(4).ToArray());
                 Assert.Equal(new object[] { 1L, "Инвойс", "04021", "" }, files.Rows[1].ItemArray.Take(4).ToArray());
-                Assert.Contains(files.Rows[1][4].ToString(), System.IO.Directory.GetFiles(env.OutFolder, "CMN.00003F_*.xml")
-                    .Select(f => { XmlDocument d = new XmlDocument(); d.Load(f); return d.GetElementsByTagName("ArchDocID")[0].InnerText; }));
+                XmlDocument[] replies = System.IO.Directory.GetFiles(env.OutFolder, "CMN.00003F_*.xml")
+                    .Select(f => { XmlDocument d = new XmlDocument(); d.Load(f); return d; }).ToArray();
+                Assert.Contains(files.Rows[1][4].ToString(), replies.Select(d => d.GetElementsByTagName("ArchDocID")[0].InnerText));
+                Assert.All(replies, d => Assert.Equal("A-DOC-1", d.SelectSingleNode("//Response/RefDocumentID").InnerText));
 
                 form.dgvArchives.Rows[0].Selected = true;
                 Assert.Equal(2, form.dgvArchFiles.Rows.Count);

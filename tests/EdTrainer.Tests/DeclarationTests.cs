@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -163,6 +164,34 @@ namespace EdTrainer.Tests
                 Assert.Equal("DT-1", protocol.GetElementsByTagName("DocID")[0].InnerText);
                 Assert.DoesNotContain("CMN.11001", env.OutTypes());
                 Assert.Equal("Ошибки ФЛК", TestEnv.Status());
+            }
+        }
+
+        [Fact]
+        public void DotDecimalsAreReadOnCommaCulture()
+        {
+            TestEnv env = new TestEnv();
+            env.Script("SC_PROTOKOL", true);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+            try
+            {
+                using (frmMain form = env.Start())
+                {
+                    env.Drop("CMN.11023", env.OpenProcedure(form), TestEnv.Declaration("92.5", "<catESAD_cu:CustomsCost>100.4</catESAD_cu:CustomsCost>"));
+                    form.ProcessMessages();
+                    Assert.Contains("CMN.11001", env.OutTypes());
+                }
+                GlobalSettings settings = env.Settings;
+                GlobalConstant consts = env.Const;
+                Message message = new Message(ref settings, ref consts);
+                message.SoftVersion = "5.9.1-3.3.8";
+                message.MainDT_XMLFName = TestEnv.Query("SELECT PROC_CURR_DT FROM ED_PROCEDURES").Rows[0][0].ToString();
+                Assert.Contains("<rktsg:CustCostGoods>115.46</rktsg:CustCostGoods>", message.PrepareCorrectList());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 

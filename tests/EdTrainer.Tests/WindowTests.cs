@@ -101,6 +101,18 @@ namespace EdTrainer.Tests
             Assert.True(rule.m_sDT_REG_USL1);
             Assert.Equal("Декларант в списке риска", rule.m_sDT_REG_DESCRIPTION);
             Assert.Equal("ProcedureID", ((ed2ConstVal)Assert.Single(saved.m_alConstrList)).m_sXMLElemnt);
+
+            // без файла курсов окно заполняется с пустой таблицей валют
+            File.Delete(currencyFile);
+            GlobalConstant withoutCurrency = new GlobalConstant(Application.StartupPath);
+            withoutCurrency.LoadDataFromFile();
+            File.WriteAllText(currencyFile, currencies);
+            using (frmConst dialog = new frmConst())
+            {
+                withoutCurrency.SetDataToForm(dialog);
+                Assert.Equal(1, dialog.dgvCurrency.Rows.Count);
+                Assert.Equal(1, dialog.dgvDTREGUsl.Rows.Count - 1);
+            }
         }
     }
 }
